@@ -10,7 +10,7 @@ using Utility;
 internal class TunableWhiteDataHandler : FeatureDataHandlerBase, IFileDataHandler
 {
     public TunableWhiteDataHandler(FeatureViewModel viewModel)
-        : base(viewModel, FeatureSet.TunableWhite)
+        : base(viewModel, FeatureSet.TunableWhite.FeatureId)
     {
     }
 

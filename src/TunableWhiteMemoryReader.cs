@@ -9,7 +9,7 @@ using Utility.EEPROM.TunableWhite;
 // this is just memory bank reader for TW 
 internal class TunableWhiteMemoryReader : TunableWhiteScript
 {
-    private const int DutyCycleEntries = 20;
+    private const int DutyCycleEntries = 21;
     private const int DutyCycleEntrySize = 3;
 
     public TunableWhiteMemoryReader(ICommunicationManager commManager) : base(commManager)
@@ -56,9 +56,9 @@ internal class TunableWhiteMemoryReader : TunableWhiteScript
         LockMemoryBank(TunableWhiteMembankConstants.TwMemBank1, node);
     }
 
-    // ParseFeatureMessage handles objective and read writeable properties
+    // HandleReadResponse handles objective and read writeable properties
     // values in message are stored in EEPROM's property and present control structs 
-    protected override void ParseFeatureMessage(CommunicationMessage message)
+    protected override void HandleReadResponse(CommunicationMessage message)
     {
         // Every field below is read from a fixed offset in one message, so the offsets must match
         // the layout of bank 0.
@@ -118,17 +118,18 @@ internal class TunableWhiteMemoryReader : TunableWhiteScript
         // duty cycles: each entry holds a ChannelPercentage followed by a temperature
         for (int entry = 0; entry < DutyCycleEntries; entry++)
         {
-            // All 20 entries are read with nothing checked, so message.Data must reach at least
-            // DutyCyclesStart + 60 bytes or the last reads run past the end.
+            // All 21 entries are read with nothing checked, so message.Data must reach at least
+            // DutyCyclesStart + 63 bytes or the last reads run past the end.
             int offset = TunableWhiteMembankOffsets.DutyCyclesStart + entry * DutyCycleEntrySize;
             // Two column values go into one row here, so the DutyCycles table needs a percentage
-            // column followed by a temperature column, in that order.
-            FeatureData[FeatureSet.TunableWhite.DutyCycles].Rows.Add(message.Data[offset], Conversion.ToUShort(message.Data[offset + 1], message.Data[offset + 2]));
+            // column followed by a temperature column, in that order. The temperature is
+            // big-endian: MSB at offset + 1, LSB at offset + 2.
+            FeatureData[FeatureSet.TunableWhite.DutyCycles].Rows.Add(message.Data[offset], Conversion.ToUShort(message.Data[offset + 2], message.Data[offset + 1]));
         }
     }
 
     // Handles all ssd properties 
-    protected override void ParseTcOffsetMessage(CommunicationMessage message)
+    protected override void HandleWriteResponse(CommunicationMessage message)
     {
         // The offset is read as a signed short and not a ushort like the other values, so a
         // negative offset comes out negative.

@@ -232,5 +232,41 @@ namespace FeatureTunableWhite {
                 return ResourceManagerInstance.GetString("TunableWhite_VerificationFailedCommand1", resourceCulture);
             }
         }
+        
+        internal static string InvalidConfigurationMethod {
+            get {
+                return ResourceManagerInstance.GetString("InvalidConfigurationMethod", resourceCulture);
+            }
+        }
+        
+        internal static string ApproximateOutOfRange {
+            get {
+                return ResourceManagerInstance.GetString("ApproximateOutOfRange", resourceCulture);
+            }
+        }
+        
+        internal static string ConfigureByCieXyMethodDescription {
+            get {
+                return ResourceManagerInstance.GetString("ConfigureByCieXyMethodDescription", resourceCulture);
+            }
+        }
+        
+        internal static string ConfigureByTcMethodDescription {
+            get {
+                return ResourceManagerInstance.GetString("ConfigureByTcMethodDescription", resourceCulture);
+            }
+        }
+        
+        internal static string LightOutputOverTcConstantDescription {
+            get {
+                return ResourceManagerInstance.GetString("LightOutputOverTcConstantDescription", resourceCulture);
+            }
+        }
+        
+        internal static string LightOutputOverTcFlexibleDescription {
+            get {
+                return ResourceManagerInstance.GetString("LightOutputOverTcFlexibleDescription", resourceCulture);
+            }
+        }
     }
 }

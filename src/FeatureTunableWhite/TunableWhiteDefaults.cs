@@ -46,8 +46,8 @@ namespace FeatureTunableWhite
             {
                 return new Dictionary<int, string>
                 { 
-                    { TunableWhiteDefaults.CONFIGURATION_BY_XY, TunableWhiteStrings.ConfigureByCieXyMethodDescription},
-                    { TunableWhiteDefaults.CONFIGURATION_BY_TC, TunableWhiteStrings.ConfigureByTcMethodDescription }
+                    { TunableWhiteDefaults.CONFIGURATION_BY_XY, Strings.ConfigureByCieXyMethodDescription},
+                    { TunableWhiteDefaults.CONFIGURATION_BY_TC, Strings.ConfigureByTcMethodDescription }
                 };
             }
         }
@@ -62,8 +62,8 @@ namespace FeatureTunableWhite
             {
                 return new Dictionary<int, string>
                 { 
-                    { TunableWhiteDefaults.LIGHT_OUTPUT_CONSTANT, TunableWhiteStrings.LightOutputOverTcConstantDescription},
-                    { TunableWhiteDefaults.LIGHT_OUTPUT_FLEXIBLE, TunableWhiteStrings.LightOutputOverTcFlexibleDescription }
+                    { TunableWhiteDefaults.LIGHT_OUTPUT_CONSTANT, Strings.LightOutputOverTcConstantDescription},
+                    { TunableWhiteDefaults.LIGHT_OUTPUT_FLEXIBLE, Strings.LightOutputOverTcFlexibleDescription }
                 };
             }
         }
