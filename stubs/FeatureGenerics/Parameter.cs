@@ -241,7 +241,7 @@ namespace FeatureGenerics.ViewModel
         public static ParameterStatus GetCombinedStatus(List<Parameter> parameters, ref string message)
         {
             message = string.Join(Environment.NewLine, Messages(parameters));
-            return parameters.Select(parameter => parameter.Status).DefaultIfEmpty(ParameterStatus.Valid).Max();
+            return WorstStatus(parameters);
         }
 
         /// <summary>
@@ -250,6 +250,11 @@ namespace FeatureGenerics.ViewModel
         public static ParameterStatus GetCombinedUniqueStatus(List<Parameter> parameters, ref string message)
         {
             message = string.Join(Environment.NewLine, Messages(parameters).Distinct());
+            return WorstStatus(parameters);
+        }
+
+        private static ParameterStatus WorstStatus(List<Parameter> parameters)
+        {
             return parameters.Select(parameter => parameter.Status).DefaultIfEmpty(ParameterStatus.Valid).Max();
         }
 
