@@ -180,8 +180,7 @@ namespace TunableWhiteTests
             Assert.Equal(0.184000, TunableWhiteUtility.ApproximateX(103));
             Assert.Equal(0.048891, TunableWhiteUtility.ApproximateY(125));
 
-            var between = TunableWhiteUtility.ApproximateX(105);
-            Assert.InRange(between, TunableWhiteUtility.ApproximateX(107) + 1e-6, TunableWhiteUtility.ApproximateX(103) - 1e-6);
+            Assert.Equal(0.181588, TunableWhiteUtility.ApproximateX(105), 6);
 
             Assert.Throws<ArgumentOutOfRangeException>(() => TunableWhiteUtility.ApproximateX(126));
             Assert.Throws<ArgumentOutOfRangeException>(() => TunableWhiteUtility.ApproximateY(102));

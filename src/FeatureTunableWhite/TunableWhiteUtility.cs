@@ -336,13 +336,13 @@ namespace FeatureTunableWhite
             }
 
             var referenceList = _tcReferenceTable.Values.ToList();
-            // Pairs each entry with the entry four places later in dictionary enumeration order,
-            // so the bracketing pair depends on insertion order rather than on sorted keys. Only a
+            // Pairs each entry with the next entry in dictionary enumeration order, so the
+            // bracketing pair depends on insertion order rather than on sorted keys. Only a
             // pair that strictly encloses tc qualifies; if none does, First throws
             // InvalidOperationException.
             var referenceRange =
-                referenceList.GetRange(0, referenceList.Count - 4)
-                    .Select((x, i) => new Range<int, int>(x.TcCode, referenceList[i + 4].TcCode))
+                referenceList.GetRange(0, referenceList.Count - 1)
+                    .Select((x, i) => new Range<int, int>(x.TcCode, referenceList[i + 1].TcCode))
                     .Where(x => x.Min < tc && tc < x.Max)
                     .First();
 
