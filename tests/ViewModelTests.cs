@@ -25,7 +25,9 @@ namespace TunableWhiteTests
             model.Validate();
 
             Assert.Equal(21, model.DutyCycles.Parameters.Count);
-            Assert.True(model.IsValid);
+            Assert.All(model.DutyCycles.Parameters, point => Assert.Equal(point.Mirek.Max, point.Mirek.Value));
+            // Without a warm colour point yet, only its coordinates fail the XY limits.
+            Assert.Equal(new[] { "WarmX", "WarmY" }, model.Parameters.Values.Where(parameter => !parameter.IsValid).Select(parameter => parameter.Name));
             Assert.NotNull(plugin.GetScript("TunableWhiteId", new Driver.SimulatedDriver(1)));
             Assert.Null(plugin.GetScript("OtherId", new Driver.SimulatedDriver(1)));
         }
@@ -180,7 +182,7 @@ namespace TunableWhiteTests
             Assert.Equal(0.184000, TunableWhiteUtility.ApproximateX(103));
             Assert.Equal(0.048891, TunableWhiteUtility.ApproximateY(125));
 
-            Assert.Equal(0.181588, TunableWhiteUtility.ApproximateX(105), 6);
+            Assert.Equal(0.180519, TunableWhiteUtility.ApproximateX(105), 6);
 
             Assert.Throws<ArgumentOutOfRangeException>(() => TunableWhiteUtility.ApproximateX(126));
             Assert.Throws<ArgumentOutOfRangeException>(() => TunableWhiteUtility.ApproximateY(102));

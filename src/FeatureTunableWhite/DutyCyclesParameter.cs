@@ -55,7 +55,7 @@ namespace FeatureTunableWhite
         public override bool IsValid => ParameterMap.Values.Aggregate(true, (current, parameter) => current && parameter.IsValid);
 
         internal static byte MinDutyCycle => 0;
-        internal static ushort MaxMirek => (ushort)ConstantTable.GetInt(5);
+        internal static ushort MaxMirek => (ushort)ConstantTable.GetInt(7);
         internal Dictionary<string, Parameter> ParameterMap => _dicParameters;
         #endregion
 

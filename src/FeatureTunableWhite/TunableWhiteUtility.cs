@@ -310,8 +310,8 @@ namespace FeatureTunableWhite
             var lowerKey = references.Item1.TcCode;
 
             // Straight-line interpolation between the two bracketing reference points. Example:
-            // for tc 105 bracketed by 103 and 107, x = 0.184000 + (0.179176 - 0.184000) / 4 * 2 =
-            // 0.181588.
+            // for tc 105 bracketed by 104 and 107, x = 0.181190 + (0.179176 - 0.181190) / 3 * 1 =
+            // 0.180519.
             return (upper - lower) / (higherKey - lowerKey) * (tc - lowerKey) + lower;
         }
 
@@ -335,11 +335,10 @@ namespace FeatureTunableWhite
                     string.Format(Strings.LocalizedText11, _tcReferenceTable.Keys.Min(), _tcReferenceTable.Keys.Max()));
             }
 
-            var referenceList = _tcReferenceTable.Values.ToList();
-            // Pairs each entry with the next entry in dictionary enumeration order, so the
-            // bracketing pair depends on insertion order rather than on sorted keys. Only a
-            // pair that strictly encloses tc qualifies; if none does, First throws
-            // InvalidOperationException.
+            var referenceList = _tcReferenceTable.Values.OrderBy(x => x.TcCode).ToList();
+            // Pairs each entry with the next entry in key order, so the bracketing pair is the
+            // nearest lower and higher key. Only a pair that strictly encloses tc qualifies; if
+            // none does, First throws InvalidOperationException.
             var referenceRange =
                 referenceList.GetRange(0, referenceList.Count - 1)
                     .Select((x, i) => new Range<int, int>(x.TcCode, referenceList[i + 1].TcCode))

@@ -90,22 +90,28 @@ namespace FeatureTunableWhite
             }
             else if (viewModel.ConfigurationMethod.Value == TunableWhiteDefaults.CONFIGURATION_BY_XY) // By XY
             {
-                // In XY mode the physical TC values are compared with the XY limits, and the
-                // errors are shown on the warm and cool colour-point fields, not on the TC fields.
-                if (viewModel.TcPhysicalWarmest.Value < TunableWhiteDefaults.MIN_XY_VALUE)
+                // In XY mode the warm and cool colour-point coordinates are compared with the XY
+                // limits, each on its own field.
+                if (viewModel.WarmX.Value < TunableWhiteDefaults.MIN_XY_VALUE)
                 {
                     viewModel.WarmX.StatusMessage = String.Format(Strings.LocalizedText02, TunableWhiteDefaults.MIN_XY_VALUE);
                     viewModel.WarmX.Status = ParameterStatus.Error;
+                }
 
+                if (viewModel.WarmY.Value < TunableWhiteDefaults.MIN_XY_VALUE)
+                {
                     viewModel.WarmY.StatusMessage = String.Format(Strings.LocalizedText02, TunableWhiteDefaults.MIN_XY_VALUE);
                     viewModel.WarmY.Status = ParameterStatus.Error;
                 }
 
-                if (viewModel.TcPhysicalCoolest.Value > TunableWhiteDefaults.MAX_XY_VALUE)
+                if (viewModel.CoolX.Value > TunableWhiteDefaults.MAX_XY_VALUE)
                 {
                     viewModel.CoolX.StatusMessage = String.Format(Strings.LocalizedText01, TunableWhiteDefaults.MAX_XY_VALUE);
                     viewModel.CoolX.Status = ParameterStatus.Error;
+                }
 
+                if (viewModel.CoolY.Value > TunableWhiteDefaults.MAX_XY_VALUE)
+                {
                     viewModel.CoolY.StatusMessage = String.Format(Strings.LocalizedText01, TunableWhiteDefaults.MAX_XY_VALUE);
                     viewModel.CoolY.Status = ParameterStatus.Error;
                 }
@@ -139,12 +145,11 @@ namespace FeatureTunableWhite
             if (WarmestTc > CoolestTc)
             {
                 viewModel.TcCoolest.Status = ParameterStatus.Error;
-                // The message is formatted with the field's own current value, not with a
-                // configured limit.
-                viewModel.TcCoolest.StatusMessage = String.Format(Strings.LocalizedText22, CoolestTc);
+                // Each message names the other field's value as the bound, as for PowerOnTc below.
+                viewModel.TcCoolest.StatusMessage = String.Format(Strings.LocalizedText23, WarmestTc);
 
                 viewModel.TcWarmest.Status = ParameterStatus.Error;
-                viewModel.TcWarmest.StatusMessage = String.Format(Strings.LocalizedText23, WarmestTc);
+                viewModel.TcWarmest.StatusMessage = String.Format(Strings.LocalizedText22, CoolestTc);
             }
 
             // The power on Tc value must lie between the warmest and the coolest value
