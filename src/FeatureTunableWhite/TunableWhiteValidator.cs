@@ -17,13 +17,12 @@ namespace FeatureTunableWhite
         /// </summary>
         internal static void ValidateViewModel(FeatureViewModel viewModel)
         {
-            FeatureViewModel tempViewModel = viewModel;
-            if (tempViewModel == null)
+            if (viewModel == null)
             {
                 throw new ArgumentException(FeatureGenericStrings.Validator_ViewModelIsNull);
             }
 
-            TunableWhiteViewModelData tunableWhiteViewModelData = tempViewModel as TunableWhiteViewModelData;
+            TunableWhiteViewModelData tunableWhiteViewModelData = viewModel as TunableWhiteViewModelData;
             if (tunableWhiteViewModelData == null)
             {
                 throw new ArgumentException(string.Format(FeatureGenericStrings.Validator_IncorrectModelProvided, "TunableWhiteViewModelData"));
@@ -42,13 +41,12 @@ namespace FeatureTunableWhite
         /// </summary>
         internal static void ValidateTunableWhiteViewModel(FeatureViewModel viewModel)
         {
-            FeatureViewModel tempViewModel = viewModel;
-            if (tempViewModel == null)
+            if (viewModel == null)
             {
                 throw new ArgumentException(FeatureGenericStrings.Validator_ViewModelIsNull);
             }
 
-            TunableWhiteViewModelData tunableWhiteViewModelData = tempViewModel as TunableWhiteViewModelData;
+            TunableWhiteViewModelData tunableWhiteViewModelData = viewModel as TunableWhiteViewModelData;
             if (tunableWhiteViewModelData == null)
             {
                 throw new ArgumentException(string.Format(FeatureGenericStrings.Validator_IncorrectModelProvided, "TunableWhiteViewModelData"));
@@ -125,17 +123,15 @@ namespace FeatureTunableWhite
         {
             // The selected mode number is the bit position tested in the device's option mask; a
             // clear bit means the device does not support that mode.
-            bool temp_result = Calculation.IsBitSet((int)viewModel.LightOutputOverTc.Value, viewModel.CctLightOutputControlOptions);
-            if (temp_result == false)// bit value is a 0
+            if (Calculation.IsBitSet((int)viewModel.LightOutputOverTc.Value, viewModel.CctLightOutputControlOptions) == false)// bit value is a 0
             {
                 viewModel.LightOutputOverTc.Status = ParameterStatus.Error;
-                // Cast to int for the dictionary lookup; the Value type is not int.
-                viewModel.LightOutputOverTc.StatusMessage = String.Format(Strings.LocalizedText25, TunableWhiteDefaults.LightOutputOverTcList[(int)viewModel.LightOutputOverTc.Value]) ;
+                viewModel.LightOutputOverTc.StatusMessage = String.Format(Strings.LocalizedText25, TunableWhiteDefaults.LightOutputOverTcList[viewModel.LightOutputOverTc.Value]) ;
             }                        
         }
 
 
-        #region Features812_813_Constraints
+        #region Tc Limit Constraints
         private static void ValidateTcLimits(TunableWhiteViewModelData viewModel)
         {
             ushort WarmestTc = viewModel.TcWarmest.Value;
@@ -180,7 +176,7 @@ namespace FeatureTunableWhite
                 viewModel.SystemFailureTc.StatusMessage = String.Format(Strings.LocalizedText22, viewModel.TcCoolest.Value);
             }
         }
-        #endregion Features812_813_Constraints
+        #endregion Tc Limit Constraints
 
     }
 }
