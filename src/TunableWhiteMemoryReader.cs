@@ -27,15 +27,15 @@ internal class TunableWhiteMemoryReader : TunableWhiteScript
     // this reads only properties and present control memory bank 
     protected override void OnValuesRead(NetworkNode node)
     {
-        ReadMemoryBank(TunableWhiteMembankConstants.TwMemBank0, TunableWhiteMembankConstants.TwMemBank0Length, TunableWhiteMembankConstants.TwMemBank0StartAddress, HandleReadResponse, node);
+        ReadMemoryBank(TunableWhiteMembankConstants.TwMemBank0, TunableWhiteMembankConstants.TwMemBank0Length, TunableWhiteMembankConstants.TwMemBank0StartAddress, ParseFeatureMessage, node);
     }
 
     // this reads only the ssd memory bank 
     protected override void OnTcOffsetRead(NetworkNode node)
     {
-        // Bank 1 is read with HandleWriteResponse, not HandleReadResponse as bank 0 is. Swapping
+        // Bank 1 is read with ParseTcOffsetMessage, not ParseFeatureMessage as bank 0 is. Swapping
         // the two changes how the reply is handled.
-        ReadMemoryBank(TunableWhiteMembankConstants.TwMemBank1, TunableWhiteMembankConstants.TwMemBank1Length, TunableWhiteMembankConstants.TwMemBank1StartAddress, HandleWriteResponse, node);
+        ReadMemoryBank(TunableWhiteMembankConstants.TwMemBank1, TunableWhiteMembankConstants.TwMemBank1Length, TunableWhiteMembankConstants.TwMemBank1StartAddress, ParseTcOffsetMessage, node);
     }
 
     protected override void OnValuesWritten(byte[] values, NetworkNode node)
@@ -56,9 +56,9 @@ internal class TunableWhiteMemoryReader : TunableWhiteScript
         LockMemoryBank(TunableWhiteMembankConstants.TwMemBank1, node);
     }
 
-    // HandleReadResponse handles objective and read writeable properties
+    // ParseFeatureMessage handles objective and read writeable properties
     // values in message are stored in EEPROM's property and present control structs 
-    protected override void HandleReadResponse(CommunicationMessage message)
+    protected override void ParseFeatureMessage(CommunicationMessage message)
     {
         // Every field below is read from a fixed offset in one message, so the offsets must match
         // the layout of bank 0.
@@ -79,10 +79,10 @@ internal class TunableWhiteMemoryReader : TunableWhiteScript
         FeatureData[FeatureSet.TunableWhite.WarmY].Rows.Add(warmY);
 
         // Physical values
-        ushort tCPhysicalCoolest = Conversion.ToUShort(message.Data[TunableWhiteMembankOffsets.TCPhysicalCoolestLsb], message.Data[TunableWhiteMembankOffsets.TCPhysicalCoolestMsb]);
-        ushort tCPhysicalWarmest = Conversion.ToUShort(message.Data[TunableWhiteMembankOffsets.TCPhysicalWarmestLsb], message.Data[TunableWhiteMembankOffsets.TCPhysicalWarmestMsb]);
-        FeatureData[FeatureSet.TunableWhite.TcPhysicalCoolest].Rows.Add(tCPhysicalCoolest);
-        FeatureData[FeatureSet.TunableWhite.TcPhysicalWarmest].Rows.Add(tCPhysicalWarmest);
+        ushort tcPhysicalCoolest = Conversion.ToUShort(message.Data[TunableWhiteMembankOffsets.TCPhysicalCoolestLsb], message.Data[TunableWhiteMembankOffsets.TCPhysicalCoolestMsb]);
+        ushort tcPhysicalWarmest = Conversion.ToUShort(message.Data[TunableWhiteMembankOffsets.TCPhysicalWarmestLsb], message.Data[TunableWhiteMembankOffsets.TCPhysicalWarmestMsb]);
+        FeatureData[FeatureSet.TunableWhite.TcPhysicalCoolest].Rows.Add(tcPhysicalCoolest);
+        FeatureData[FeatureSet.TunableWhite.TcPhysicalWarmest].Rows.Add(tcPhysicalWarmest);
 
         // LM values 
         ushort coolRatedLm = Conversion.ToUShort(message.Data[TunableWhiteMembankOffsets.CoolRatedLmLsb], message.Data[TunableWhiteMembankOffsets.CoolRatedLmMsb]);
@@ -129,7 +129,7 @@ internal class TunableWhiteMemoryReader : TunableWhiteScript
     }
 
     // Handles all ssd properties 
-    protected override void HandleWriteResponse(CommunicationMessage message)
+    protected override void ParseTcOffsetMessage(CommunicationMessage message)
     {
         // The offset is read as a signed short and not a ushort like the other values, so a
         // negative offset comes out negative.

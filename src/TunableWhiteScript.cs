@@ -173,6 +173,6 @@ abstract class TunableWhiteScript : FeatureScript
     /// <summary>
     /// Subclasses turn incoming messages into rows in the tables above.
     /// </summary>
-    protected abstract void HandleReadResponse(CommunicationMessage message);
-    protected abstract void HandleWriteResponse(CommunicationMessage message);
+    protected abstract void ParseFeatureMessage(CommunicationMessage message);
+    protected abstract void ParseTcOffsetMessage(CommunicationMessage message);
 }
