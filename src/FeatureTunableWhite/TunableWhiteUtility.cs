@@ -141,14 +141,14 @@ namespace FeatureTunableWhite
         /// equation easily in case there is ever a requirement to offset the min cool lumens.
         /// </summary>
         /// <param name="driverAocMin">The minimum AOC for the LED driver.</param>
-        /// <param name="eff1">The warm LED rated efficacy.</param>
-        /// <param name="eff2">The cool LED rated efficacy.</param>
+        /// <param name="coolEfficacy">The cool LED rated efficacy.</param>
+        /// <param name="warmEfficacy">The warm LED rated efficacy.</param>
         /// <returns>The minimum AOC percentage for the cool LED.</returns>
-        public static ushort CoolAocMin(ushort driverAocMin, double eff1, double eff2)
+        public static ushort CoolAocMin(ushort driverAocMin, double coolEfficacy, double warmEfficacy)
         {
             // Scales by the efficacy ratio but never drops below the driver minimum. The cast
             // truncates, so 10 * 1.25 = 12.5 becomes 12.
-            return (ushort)Math.Max((driverAocMin * (eff2 / eff1)), driverAocMin);
+            return (ushort)Math.Max((driverAocMin * (warmEfficacy / coolEfficacy)), driverAocMin);
         }
 
         /// <summary>
@@ -156,13 +156,13 @@ namespace FeatureTunableWhite
         /// values.
         /// </summary>
         /// <param name="driverAocMax">The maximum AOC for the LED driver.</param>
-        /// <param name="eff1">The warm LED rated efficacy.</param>
-        /// <param name="eff2">The cool LED rated efficacy.</param>
+        /// <param name="coolEfficacy">The cool LED rated efficacy.</param>
+        /// <param name="warmEfficacy">The warm LED rated efficacy.</param>
         /// <returns>The maximum AOC percentage for the cool LED.</returns>
-        public static ushort CoolAocMax(ushort driverAocMax, double eff1, double eff2)
+        public static ushort CoolAocMax(ushort driverAocMax, double coolEfficacy, double warmEfficacy)
         {
             // Never exceeds the driver maximum. Fractions are truncated toward zero.
-            return (ushort)Math.Min((driverAocMax * (eff2 / eff1)), driverAocMax);
+            return (ushort)Math.Min((driverAocMax * (warmEfficacy / coolEfficacy)), driverAocMax);
         }
 
         /// <summary>
@@ -171,13 +171,13 @@ namespace FeatureTunableWhite
         /// lumen, this is a pass-through, since the cool min = the driver min in all products.
         /// </summary>
         /// <param name="driverAocMin">The minimum AOC for the LED driver.</param>
-        /// <param name="eff1">The warm LED rated efficacy.</param>
-        /// <param name="eff2">The cool LED rated efficacy.</param>
+        /// <param name="coolEfficacy">The cool LED rated efficacy.</param>
+        /// <param name="warmEfficacy">The warm LED rated efficacy.</param>
         /// <returns>The minimum AOC percentage for the warm LED.</returns>
-        public static ushort WarmAocMin(ushort driverAocMin, double eff1, double eff2)
+        public static ushort WarmAocMin(ushort driverAocMin, double coolEfficacy, double warmEfficacy)
         {
-            // Same rule as the cool minimum, but with the ratio inverted to eff1 / eff2.
-            return (ushort)Math.Max((driverAocMin * (eff1 / eff2)), driverAocMin);
+            // Same rule as the cool minimum, but with the ratio inverted to coolEfficacy / warmEfficacy.
+            return (ushort)Math.Max((driverAocMin * (coolEfficacy / warmEfficacy)), driverAocMin);
         }
 
         /// <summary>
@@ -185,13 +185,13 @@ namespace FeatureTunableWhite
         /// values.
         /// </summary>
         /// <param name="driverAocMax">The maximum AOC for the LED driver.</param>
-        /// <param name="eff1">The warm LED rated efficacy.</param>
-        /// <param name="eff2">The cool LED rated efficacy.</param>
+        /// <param name="coolEfficacy">The cool LED rated efficacy.</param>
+        /// <param name="warmEfficacy">The warm LED rated efficacy.</param>
         /// <returns>The maximum AOC percentage for the warm LED.</returns>
-        public static ushort WarmAocMax(ushort driverAocMax, double eff1, double eff2)
+        public static ushort WarmAocMax(ushort driverAocMax, double coolEfficacy, double warmEfficacy)
         {
-            // Same rule as the cool maximum, but with the ratio inverted to eff1 / eff2.
-            return (ushort)Math.Min((driverAocMax * (eff1 / eff2)), driverAocMax);
+            // Same rule as the cool maximum, but with the ratio inverted to coolEfficacy / warmEfficacy.
+            return (ushort)Math.Min((driverAocMax * (coolEfficacy / warmEfficacy)), driverAocMax);
         }
 
         /// <summary>
@@ -214,34 +214,32 @@ namespace FeatureTunableWhite
         /// <param name="coolY">The y-axis value in the CIE 1931 colorspace for the cool LED.</param>
         /// <param name="warmX">The x-axis value in the CIE 1931 colorspace for the warm LED.</param>
         /// <param name="warmY">The y-axis value in the CIE 1931 colorspace for the warm LED.</param>
-        /// <param name="eff1">The cool LED rated efficacy.</param>
-        /// <param name="eff2">The warm LED rated efficacy.</param>
+        /// <param name="coolEfficacy">The cool LED rated efficacy.</param>
+        /// <param name="warmEfficacy">The warm LED rated efficacy.</param>
         /// <returns>Color temperature value as a 16 bit number.</returns>
         private static ushort InterpolationAlgorithm(double dutyCycle, double coolX, double coolY, double warmX,
-    double warmY, double eff1, double eff2)
+    double warmY, double coolEfficacy, double warmEfficacy)
         {
-            var hyp = 100 - dutyCycle;
+            var warmDutyCycle = TunableWhiteDefaults.MAX_DUTY_CYCLE_VALUE - dutyCycle;
             // Mixes the two chromaticities weighted by the cool duty cycle and the warm remainder
-            // scaled by eff2 / eff1. At duty cycle 100 the result is coolX; at 0 it is warmX,
-            // provided eff2 is not zero.
-            double tempX = dutyCycle / (dutyCycle + hyp * (eff2 / eff1)) * coolX
-                + hyp * (eff2 / eff1) / (dutyCycle + hyp * (eff2 / eff1)) * warmX;
-            double tempY = dutyCycle / (dutyCycle + hyp * (eff2 / eff1)) * coolY
-                + hyp * (eff2 / eff1) / (dutyCycle + hyp * (eff2 / eff1)) * warmY;
+            // scaled by warmEfficacy / coolEfficacy. At duty cycle 100 the result is coolX; at 0 it
+            // is warmX, provided warmEfficacy is not zero.
+            double tempX = dutyCycle / (dutyCycle + warmDutyCycle * (warmEfficacy / coolEfficacy)) * coolX
+                + warmDutyCycle * (warmEfficacy / coolEfficacy) / (dutyCycle + warmDutyCycle * (warmEfficacy / coolEfficacy)) * warmX;
+            double tempY = dutyCycle / (dutyCycle + warmDutyCycle * (warmEfficacy / coolEfficacy)) * coolY
+                + warmDutyCycle * (warmEfficacy / coolEfficacy) / (dutyCycle + warmDutyCycle * (warmEfficacy / coolEfficacy)) * warmY;
 
-            // NaN arises when both weights are zero, for example at duty cycle 0 with eff2 equal
-            // to 0, or when an efficacy is itself NaN from a zero rated lumen over a zero rated
-            // current. A fixed table value is returned in that case instead of passing NaN on.
+            // NaN arises when both weights are zero, for example at duty cycle 0 with warmEfficacy
+            // equal to 0, or when an efficacy is itself NaN from a zero rated lumen over a zero
+            // rated current. A fixed table value is returned in that case instead of passing NaN on.
             if (double.IsNaN(tempX) || double.IsNaN(tempY))
             {
                 return (ushort)ConstantTable.GetInt(5);
             }
 
             var approximatedCct = ColorTemperatureApproximation(tempX, tempY);
-            var x = ConstantTable.GetDouble(9) / approximatedCct;
-            var y = (ushort)Math.Round(ConstantTable.GetDouble(10) * x);
-
-            return y;
+            var mirek = ConstantTable.GetDouble(9) / approximatedCct;
+            return (ushort)Math.Round(ConstantTable.GetDouble(10) * mirek);
         }
 
         /// <summary>
@@ -257,7 +255,7 @@ namespace FeatureTunableWhite
         {
             switch (viewModel.ConfigurationMethod.Value)
             {
-                case 0:
+                case TunableWhiteDefaults.CONFIGURATION_BY_XY:
                     // Stored coordinates are scaled integers. Dividing by XYMultiplyFactor gives
                     // the CIE value, and the cast to double prevents integer division.
                     coolX = (double)viewModel.CoolX.Value / viewModel.XYMultiplyFactor;
@@ -368,11 +366,8 @@ namespace FeatureTunableWhite
 
             CalculateDefaultXAndYAxes(viewModel, out coolX, out coolY, out warmX, out warmY);
 
-            // Here eff1 is the cool efficacy and eff2 the warm one, matching
-            // InterpolationAlgorithm's parameters, even though the AOC helpers name them the other
-            // way round.
-            double eff1 = Efficacy(viewModel.CoolRatedLm.Value, viewModel.CoolRatedCurrent.Value);
-            double eff2 = Efficacy(viewModel.WarmRatedLm.Value, viewModel.WarmRatedCurrent.Value);
+            double coolEfficacy = Efficacy(viewModel.CoolRatedLm.Value, viewModel.CoolRatedCurrent.Value);
+            double warmEfficacy = Efficacy(viewModel.WarmRatedLm.Value, viewModel.WarmRatedCurrent.Value);
 
             // The loop and the list capacity share the same table value, so the list never needs
             // to grow.
@@ -383,7 +378,7 @@ namespace FeatureTunableWhite
                 // Duty cycle falls by a fixed step per point. The byte cast wraps silently if the
                 // value leaves 0 to 255.
                 dutyCycleTc.DutyCycle = (byte)(ConstantTable.GetInt(6) - i * ConstantTable.GetInt(11));
-                dutyCycleTc.DeciMirek = InterpolationAlgorithm(dutyCycleTc.DutyCycle, coolX, coolY, warmX, warmY, eff1, eff2);
+                dutyCycleTc.DeciMirek = InterpolationAlgorithm(dutyCycleTc.DutyCycle, coolX, coolY, warmX, warmY, coolEfficacy, warmEfficacy);
                 dutyCycleTcTable.Add(dutyCycleTc);
             }
 
