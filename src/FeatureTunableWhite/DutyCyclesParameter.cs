@@ -54,7 +54,7 @@ namespace FeatureTunableWhite
         /// </summary>
         public override bool IsValid => ParameterMap.Values.Aggregate(true, (current, parameter) => current && parameter.IsValid);
 
-        internal static byte MinDutyCycle => 0;
+        internal static byte MinDutyCycle => TunableWhiteDefaults.MIN_DUTY_CYCLE_VALUE;
         internal static ushort MaxMirek => (ushort)ConstantTable.GetInt(7);
         internal Dictionary<string, Parameter> ParameterMap => _dicParameters;
         #endregion

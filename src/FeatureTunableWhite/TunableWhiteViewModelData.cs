@@ -313,7 +313,7 @@ namespace FeatureTunableWhite
             {
                 // The configuration method decides which side is the input. Value 0 derives Tc
                 // from chromaticity; the other mode derives chromaticity from Tc.
-                if (ConfigurationMethod.Value == 0)
+                if (ConfigurationMethod.Value == TunableWhiteDefaults.CONFIGURATION_BY_XY)
                 {
                     ColorBasedPropertyChanged(e);
                 }
@@ -323,7 +323,7 @@ namespace FeatureTunableWhite
                 }
 
                 // LightOutputOverTc selects which parameters feed the lumen and AOC recalculation.
-                if (LightOutputOverTc.Value == 0)
+                if (LightOutputOverTc.Value == TunableWhiteDefaults.LIGHT_OUTPUT_CONSTANT)
                 {
                     TcDutyCycleConstantChanged(e);
                 }
@@ -369,13 +369,13 @@ namespace FeatureTunableWhite
                 // Stored x and y are scaled back to fractions before the approximation. The result
                 // passes through UInt16, so only values up to 65535 survive unchanged; for
                 // example, 70000 becomes 4464.
-                TcPhysicalCoolest.Value = (Int32)(UInt16)Math.Round(TunableWhiteUtility.ColorTemperatureApproximation(CoolX.Value / (Double)XYMultiplyFactor, CoolY.Value / ConstantTable.GetDouble(53)));
+                TcPhysicalCoolest.Value = (UInt16)Math.Round(TunableWhiteUtility.ColorTemperatureApproximation(CoolX.Value / (Double)XYMultiplyFactor, CoolY.Value / ConstantTable.GetDouble(53)));
                 return;
             }
 
             if (e.PropertyName == Utility.FeatureSet.TunableWhite.WarmX || e.PropertyName == Utility.FeatureSet.TunableWhite.WarmY)
             {
-                TcPhysicalWarmest.Value = (Int32)(UInt16)Math.Round(TunableWhiteUtility.ColorTemperatureApproximation(WarmX.Value / (Double)XYMultiplyFactor, WarmY.Value / ConstantTable.GetDouble(53)));
+                TcPhysicalWarmest.Value = (UInt16)Math.Round(TunableWhiteUtility.ColorTemperatureApproximation(WarmX.Value / (Double)XYMultiplyFactor, WarmY.Value / ConstantTable.GetDouble(53)));
             }
         }
 
@@ -409,7 +409,7 @@ namespace FeatureTunableWhite
         /// </summary>
         private void ConfigurationMethodHandleRanges()
         {
-            if (ConfigurationMethod.Value == 0)
+            if (ConfigurationMethod.Value == TunableWhiteDefaults.CONFIGURATION_BY_XY)
             {
                 TcPhysicalCoolest.Min = ConstantTable.GetInt(0);
                 TcPhysicalCoolest.Max = ConstantTable.GetInt(129);
@@ -532,16 +532,12 @@ namespace FeatureTunableWhite
         /// </summary>
         private void DetectDutyCycleConstantChanged()
         {
-            UInt16 tempPowerOnTc = PowerOnTc.Value;
-            UInt16 tempWarmest = TcWarmest.Value;
-            if (tempPowerOnTc < tempWarmest)
+            if (PowerOnTc.Value < TcWarmest.Value)
             {
                 PowerOnTc.Value = TcWarmest.Value;
             }
 
-            UInt16 tempFailTc = SystemFailureTc.Value;
-            UInt16 tempWarmestTc = TcWarmest.Value;
-            if (tempFailTc < tempWarmestTc)
+            if (SystemFailureTc.Value < TcWarmest.Value)
             {
                 SystemFailureTc.Value = TcWarmest.Value;
             }
@@ -582,7 +578,7 @@ namespace FeatureTunableWhite
         /// </summary>
         private void RecalculateLedLm()
         {
-            if (LightOutputOverTc.Value == 0)
+            if (LightOutputOverTc.Value == TunableWhiteDefaults.LIGHT_OUTPUT_CONSTANT)
             {
                 // Int32 ratings are narrowed to UInt16 for the utility call, so ratings above
                 // 65535 wrap.
@@ -605,7 +601,7 @@ namespace FeatureTunableWhite
         /// </summary>
         private void RecalculateAoc()
         {
-            if (LightOutputOverTc.Value == 0)
+            if (LightOutputOverTc.Value == TunableWhiteDefaults.LIGHT_OUTPUT_CONSTANT)
             {
                 // Get efficacy in units of lumen per ampere
                 Double coolEfficacy = TunableWhiteUtility.Efficacy(CoolRatedLm.Value, CoolRatedCurrent.Value);
@@ -633,17 +629,17 @@ namespace FeatureTunableWhite
         /// </summary>
         private void CalculateDutyCycleTc()
         {
-            List<TunableWhiteUtility.DutyCycleTc> mwDutyCycleTable;
+            List<TunableWhiteUtility.DutyCycleTc> dutyCycleTable;
 
             // The table returned for this model must have at least as many entries as the loop
             // below reads, matching the count created in InitializeDefaults.
-            mwDutyCycleTable = TunableWhiteUtility.CalculateDutyCycleTcTable(this);
+            dutyCycleTable = TunableWhiteUtility.CalculateDutyCycleTcTable(this);
             for (int i = ConstantTable.GetInt(0); i < ConstantTable.GetInt(27); i += ConstantTable.GetInt(4))
             {
-                DutyCycles.Parameters[i].DutyCycle.Value = mwDutyCycleTable[i].DutyCycle;
+                DutyCycles.Parameters[i].DutyCycle.Value = dutyCycleTable[i].DutyCycle;
                 // The table's DeciMirek is written to the Mirek parameter as it is, with no unit
                 // conversion here.
-                DutyCycles.Parameters[i].Mirek.Value = mwDutyCycleTable[i].DeciMirek;
+                DutyCycles.Parameters[i].Mirek.Value = dutyCycleTable[i].DeciMirek;
             }
         }
         #endregion
