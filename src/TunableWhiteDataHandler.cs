@@ -736,12 +736,10 @@ internal class TunableWhiteDataHandler : FeatureDataHandlerBase, IFileDataHandle
     {
         var script = (TunableWhiteScript)base.Script;
 
-        var values = this.Model.TcOffset.Value;
-
         // The signed offset is sent big-endian. For -1 both bytes become 0xFF.
-        var valuesBigEndianBytes = Conversion.ToBigEndianByteArray(values);
+        var tcOffsetBigEndianBytes = Conversion.ToBigEndianByteArray(this.Model.TcOffset.Value);
 
-        base.ExecuteReadWriteFunction(() => script.WriteTcOffset(valuesBigEndianBytes, base.WriteNode), FeatureSet.TunableWhite.TcOffsetValues);
+        base.ExecuteReadWriteFunction(() => script.WriteTcOffset(tcOffsetBigEndianBytes, base.WriteNode), FeatureSet.TunableWhite.TcOffsetValues);
     }
 
     #endregion
@@ -753,28 +751,22 @@ internal class TunableWhiteDataHandler : FeatureDataHandlerBase, IFileDataHandle
     /// </summary>
     private void UpdatePropertyValues(TunableWhiteViewModelData model)
     {
-        var aocMinimum = model.CctMinimumAoc;
-        model.CoolAOC.Min = aocMinimum;
+        model.CoolAOC.Min = model.CctMinimumAoc;
 
         model.WarmAOC.Min = model.CctMinimumAoc;
 
-        var aocMaximum = model.CctMaximumAoc;
-        model.CoolAOC.Max = aocMaximum;
+        model.CoolAOC.Max = model.CctMaximumAoc;
 
         model.WarmAOC.Max = model.CctMaximumAoc;
-
-        var tempValue = model.TcPhysicalWarmest.Value;
 
         ushort tcCoolest;
         ushort tcWarmest;
 
         // The round trip through a string succeeds only when the value fits in a ushort. If either
         // physical limit does not fit, the previous ranges are kept unchanged.
-        if (ushort.TryParse(tempValue.ToString(), out tcWarmest) == true)
+        if (ushort.TryParse(model.TcPhysicalWarmest.Value.ToString(), out tcWarmest) == true)
         {
-            tempValue = model.TcPhysicalCoolest.Value;
-
-            if (ushort.TryParse(tempValue.ToString(), out tcCoolest) == true)
+            if (ushort.TryParse(model.TcPhysicalCoolest.Value.ToString(), out tcCoolest) == true)
             {
                 // Min comes from the warmest value and Max from the coolest, which matches the
                 // numbering when both are mirek-like values where warm is numerically higher. This
